@@ -39,6 +39,7 @@ namespace Fenvivia.Retail.CommandCenter.RpswDataCollector
             }
             catch (Exception )
             {
+                key = Microsoft.Win32.Registry.LocalMachine.OpenSubKey("SOFTWARE\\" + keyPath, writable);
             }
 
             return key;
