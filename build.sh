@@ -1,8 +1,9 @@
 #!/usr/bin/env bash
-# Builds both parts and the persistent-memory stand-in, then runs all tests.
+# Builds both parts, GallaRia's example and the persistent-memory stand-in, then runs all tests.
 set -e
 cd "$(dirname "$0")"
 dotnet build tests/Fenvivia.Tests.csproj
+dotnet build 001_GallaRia/src/applications/RegWrapper/GallaRiaExample/GallaRiaExample.csproj
 # The stand-in library and its dllmap go beside every RpswDataCollector.exe the build made.
 stub=stubs/FenviviaTerminalPersistentMemory
 for exe in $(find . -path '*/bin/*' -name RpswDataCollector.exe); do
