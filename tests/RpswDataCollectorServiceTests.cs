@@ -3,6 +3,8 @@ using System.Collections;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Reflection;
+using System.Timers;
 using System.Xml.Serialization;
 using Fenvivia.Retail.CommandCenter;
 using Fenvivia.Retail.CommandCenter.RpswDataCollector;
@@ -21,10 +23,13 @@ namespace Fenvivia.Tests
         private class Service : RpswDataCollectorService
         {
             /// <summary>Starts the service on the host's data as it stands, and stops it after its first collection.</summary>
-            public void Run()
+            /// <returns>Whether the collection timer ran for the next collection before the stop.</returns>
+            public bool Run()
             {
                 OnStart(new string[0]);
+                bool timerRuns = ((Timer)typeof(RpswDataCollectorService).GetField("collectionTimer", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(this)).Enabled;
                 OnStop();
+                return timerRuns;
             }
         }
 
@@ -58,7 +63,7 @@ namespace Fenvivia.Tests
         [Fact]
         public void OneCollectionWritesTheHostsFactsIntoTheThreeFiles()
         {
-            new Service().Run();
+            Assert.True(new Service().Run());
 
             TerminalData terminalData = ReadXml<TerminalData>("TerminalData");
             Assert.Equal("FENVIVIA", terminalData.Terminal.manufacturer);
@@ -112,6 +117,17 @@ namespace Fenvivia.Tests
             Assert.Null(ReadXml<TerminalData>("TerminalData").Terminal.serialNumber);
             Assert.Equal("LP-7761-0042", ReadXml<TerminalData>("TerminalData").GoldDrive.lpin);
             Assert.Equal(2, ReadXml<TerminalStateOfHealth>("TerminalStateOfHealth").Devices.Length);
+        }
+
+        [Fact]
+        public void ACollectionThatThrowsIsLoggedAndTheTimerStillRuns()
+        {
+            TestHost.SetValue(Fenvivia, "DataFilePath", 1);
+            Assert.True(new Service().Run());
+
+            string eventLog = TestHost.EventLogText();
+            Assert.Contains("InstanceID: 14\n", eventLog);
+            Assert.Contains("Failed to perform collection on timer.", eventLog);
         }
 
         [Fact]

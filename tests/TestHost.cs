@@ -26,7 +26,7 @@ namespace Fenvivia.Tests
             Environment.SetEnvironmentVariable("MONO_EVENTLOG_TYPE", "local:" + EventLogFolder);
         }
 
-        public static void SetValue(string keyName, string valueName, string value)
+        public static void SetValue(string keyName, string valueName, object value)
         {
             using (RegistryKey key = Registry.LocalMachine.CreateSubKey(keyName))
             {

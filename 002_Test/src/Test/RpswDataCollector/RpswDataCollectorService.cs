@@ -65,7 +65,6 @@ namespace Fenvivia.Retail.CommandCenter.RpswDataCollector
                 WriteTerminalDynamicDataXml();
                 collector.CollectAlerts();
                 WriteTerminalStateOfHealthXml();
-                collectionTimer.Start();
             }
             catch (Exception e)
             {
@@ -74,6 +73,10 @@ namespace Fenvivia.Retail.CommandCenter.RpswDataCollector
                 EventLogger.LogEvent(errorString,
                                      EventLogEntryType.Error,
                                      EventLogger.EventId.DATA_COLLECTION_FAILED);
+            }
+            finally
+            {
+                collectionTimer.Start();
             }
         }
 
