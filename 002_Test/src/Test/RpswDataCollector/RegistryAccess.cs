@@ -10,6 +10,7 @@ namespace Fenvivia.Retail.CommandCenter.RpswDataCollector
         public const int KEY_WOW64_32KEY = 0x0200;
         public const int KEY_WOW64_64KEY = 0x0100;
         public const int KEY_READ = unchecked((int)0x20019);
+        public const int KEY_WRITE = 0x20006;
 
         [DllImport("advapi32.dll", CharSet = CharSet.Unicode)]
         static extern int RegOpenKeyEx(IntPtr hKey, string subKey, uint options, int sam, out IntPtr phkResult);
@@ -31,10 +32,10 @@ namespace Fenvivia.Retail.CommandCenter.RpswDataCollector
             try
             {
                 string subkeyPath = "SOFTWARE\\" + keyPath;
-                key = OpenHklmSubkey(subkeyPath, KEY_WOW64_32KEY);
+                key = OpenHklmSubkey(subkeyPath, KEY_WOW64_32KEY, writable);
                 if (key == null)
                 {
-                    key = OpenHklmSubkey(subkeyPath, KEY_WOW64_64KEY);
+                    key = OpenHklmSubkey(subkeyPath, KEY_WOW64_64KEY, writable);
                 }
             }
             catch (Exception )
@@ -45,11 +46,11 @@ namespace Fenvivia.Retail.CommandCenter.RpswDataCollector
             return key;
         }
 
-        private static RegistryKey OpenHklmSubkey(string subkeyPath, int whichReg)
+        private static RegistryKey OpenHklmSubkey(string subkeyPath, int whichReg, bool writable)
         {
             RegistryKey key = null;
             IntPtr handle = IntPtr.Zero;
-            int winCode = RegOpenKeyEx(HandleFromRegistryKey(Microsoft.Win32.Registry.LocalMachine), subkeyPath, 0, KEY_READ | whichReg, out handle);
+            int winCode = RegOpenKeyEx(HandleFromRegistryKey(Microsoft.Win32.Registry.LocalMachine), subkeyPath, 0, KEY_READ | (writable ? KEY_WRITE : 0) | whichReg, out handle);
             if (winCode == 0)
             {
                 key = RegistryKeyFromHandle(handle);

@@ -28,7 +28,7 @@ namespace Fenvivia.Retail.CommandCenter.RpswDataCollector
             {
                 // determine if this is Windows XP/2003 or below (Win2k or NT4), or
                 // Windows Vista / Windows 7 / Windows 2008 Server or above
-                if (System.Environment.OSVersion.Platform == PlatformID.Win32Windows
+                if (System.Environment.OSVersion.Platform == PlatformID.Win32NT
                     && System.Environment.OSVersion.Version.Major > 5)
                 {
                     dataFileRoot = System.Environment.ExpandEnvironmentVariables(@"%ALLUSERSPROFILE%\Application Data\FENVIVIA");
