@@ -59,7 +59,14 @@ namespace GallaRia
             m_nHkeyInstance = 1;
 
             //Try to open as read/write
-            m_hklm = Registry.LocalMachine.OpenSubKey(@"Software\OleForRetail\ServiceInfo\FENVIVIA", RegistryKeyPermissionCheck.ReadWriteSubTree);
+            try
+            {
+                m_hklm = Registry.LocalMachine.OpenSubKey(@"Software\OleForRetail\ServiceInfo\FENVIVIA", RegistryKeyPermissionCheck.ReadWriteSubTree);
+            }
+            catch (System.Security.SecurityException)
+            {
+                m_hklm = null;
+            }
             if (m_hklm == null)
             {
                 m_bReadWrite = false;
@@ -134,7 +141,14 @@ namespace GallaRia
                 try
                 {
                     //Try to open as read/write
-                    m_hkey = Registry.LocalMachine.OpenSubKey(sKeyName, RegistryKeyPermissionCheck.ReadWriteSubTree);
+                    try
+                    {
+                        m_hkey = Registry.LocalMachine.OpenSubKey(sKeyName, RegistryKeyPermissionCheck.ReadWriteSubTree);
+                    }
+                    catch (System.Security.SecurityException)
+                    {
+                        m_hkey = null;
+                    }
                     if (m_hkey == null)
                     {
                         m_bReadWrite = false;
