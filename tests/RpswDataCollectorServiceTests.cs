@@ -122,6 +122,7 @@ namespace Fenvivia.Tests
         [Fact]
         public void ACollectionThatThrowsIsLoggedAndTheTimerStillRuns()
         {
+            // A DataFilePath that is no string makes the first collection throw before any file is written.
             TestHost.SetValue(Fenvivia, "DataFilePath", 1);
             Assert.True(new Service().Run());
 
