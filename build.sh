@@ -3,7 +3,7 @@
 set -e
 cd "$(dirname "$0")"
 dotnet build tests/Fenvivia.Tests.csproj
-dotnet build 001_GallaRia/src/applications/RegWrapper/GallaRiaExample/GallaRiaExample.csproj
+dotnet build src/applications/RegWrapper/GallaRiaExample/GallaRiaExample.csproj
 # The stand-in library and its dllmap go beside every RpswDataCollector.exe the build made.
 stub=stubs/FenviviaTerminalPersistentMemory
 for exe in $(find . -path '*/bin/*' -name RpswDataCollector.exe); do
