@@ -9,7 +9,7 @@ namespace Fenvivia.Retail.CommandCenter.RpswDataCollector
     {
         public const int KEY_WOW64_32KEY = 0x0200;
         public const int KEY_WOW64_64KEY = 0x0100;
-        public const int KEY_READ = unchecked((int)0x20019);
+        public const int KEY_READ = 0x20019;
         public const int KEY_WRITE = 0x20006;
 
         [DllImport("advapi32.dll", CharSet = CharSet.Unicode)]

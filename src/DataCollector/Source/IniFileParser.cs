@@ -101,11 +101,11 @@ namespace Fenvivia.Retail.CommandCenter.RpswDataCollector
                 }
                 if (inputLine.StartsWith(this.sectionStart))
                 {
-                    int start = inputLine.IndexOf(this.sectionEnd);
-                    if (start >= 0)
+                    int end = inputLine.IndexOf(this.sectionEnd);
+                    if (end >= 0)
                     {
-                        int stop = this.sectionStart.Length;
-                        section = inputLine.Substring(stop, start - stop).Trim();
+                        int start = this.sectionStart.Length;
+                        section = inputLine.Substring(start, end - start).Trim();
                     }
                     continue;
                 }

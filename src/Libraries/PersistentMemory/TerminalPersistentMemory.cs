@@ -279,7 +279,7 @@ namespace Fenvivia.Retail.CommandCenter.RpswDataCollector
 
 
 			uint[] stringIds = new uint[numStrings];
-			status = _GetTerminalStringIdentifiers((uint)numStrings, stringIds);
+			status = _GetTerminalStringIdentifiers(numStrings, stringIds);
 
 			if (status != STATUS_SUCCESS)
 				throw LibraryFailedException(status);
