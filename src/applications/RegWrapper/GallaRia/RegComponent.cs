@@ -45,7 +45,7 @@ namespace GallaRia
         public RegComponent()
         {
             //Setup the message log
-            string s = "RegComponent";
+            string sComponent = "RegComponent";
             m_bReadWrite = true;
             if (!EventLog.SourceExists("GallaRia"))
             {
@@ -75,7 +75,7 @@ namespace GallaRia
 
             if (m_hklm == null)
             {
-                m_log.WriteEntry(s + ", ServiceInfo\\FENVIVIA Subkey open failed.");
+                m_log.WriteEntry(sComponent + ", ServiceInfo\\FENVIVIA Subkey open failed.");
             }
             else
             {
@@ -86,8 +86,7 @@ namespace GallaRia
                     string sLogName = "OPSLogEnable";
                     if (m_hklm.GetValueKind(sLogName) == RegistryValueKind.String)
                     {
-                        object oData = new object();
-                        oData = m_hklm.GetValue(sLogName);
+                        object oData = m_hklm.GetValue(sLogName);
                         if (null == oData)
                         {
                             strLoggingSwitch = "";
@@ -98,18 +97,17 @@ namespace GallaRia
                             if (strLoggingSwitch.Equals("1"))
                             {
                                 m_bLogEnable = true;
-                                OposLogEvent(s + ", Logging parameter = " + (m_bLogEnable ? "true" : "false"));
+                                OposLogEvent(sComponent + ", Logging parameter = " + (m_bLogEnable ? "true" : "false"));
                             }
                         }
                     }
                     else
                     {
-                        m_log.WriteEntry(s + ", Logging parameter is not a string.");
+                        m_log.WriteEntry(sComponent + ", Logging parameter is not a string.");
                     }
                 }
-                catch (Exception e)
+                catch (Exception)
                 {
-                    string ru = s + ", Logging parameter exception = " + e.ToString();
                 }
             }
 
@@ -240,8 +238,6 @@ namespace GallaRia
 
                 nKey = 0;
 
-                m_bReadWrite = true;
-
                 try
                 {
                     m_hkey = Registry.LocalMachine.CreateSubKey(sKeyName);
@@ -301,8 +297,7 @@ namespace GallaRia
                     {
                         if (m_hkey.GetValueKind(sValueName) == RegistryValueKind.String)
                         {
-                            object oData = new object();
-                            oData = m_hkey.GetValue(sValueName);
+                            object oData = m_hkey.GetValue(sValueName);
                             if (null == oData)
                             {
                                 OposLogEvent("ReadString GetValue returned null.");
@@ -406,8 +401,7 @@ namespace GallaRia
                     {
                         if (m_hkey.GetValueKind(sValueName) == RegistryValueKind.String)
                         {
-                            object oData = new object();
-                            oData = m_hkey.GetValue(sValueName);
+                            object oData = m_hkey.GetValue(sValueName);
                             if (null == oData)
                             {
                                 OposLogEvent("ReadNumber GetValue returned null.");
@@ -417,7 +411,7 @@ namespace GallaRia
                             else
                             {
                                 string sData = (string)oData;
-                                int nIndex = Convert.ToInt32(sData.IndexOf("->"));
+                                int nIndex = sData.IndexOf("->");
                                 if (nIndex > 0)
                                 {
                                     sData = sData.Substring(0, nIndex - 1);
@@ -533,8 +527,7 @@ namespace GallaRia
                     {
                         try
                         {
-                            object oData = nData;
-                            oData = m_hkey.GetValue(sValueName);
+                            object oData = m_hkey.GetValue(sValueName);
                             if (null == oData)
                             {
                                 OposLogEvent("ReadDWORD GetValue Failed.");
@@ -639,8 +632,7 @@ namespace GallaRia
                     {
                         try
                         {
-                            object oData = new object();
-                            oData = m_hkey.GetValue(sValueName);
+                            object oData = m_hkey.GetValue(sValueName);
                             if (null == oData)
                             {
                                 OposLogEvent("ReadBinary GetValue Failed.");
@@ -688,8 +680,7 @@ namespace GallaRia
                 {
                     try
                     {
-                        object oData = new object();
-                        oData = m_hkey.GetValue(sValueName);
+                        object oData = m_hkey.GetValue(sValueName);
                         if (null == oData)
                         {
                             OposLogEvent("ReadBinaryString GetValue Failed.");
@@ -787,7 +778,6 @@ namespace GallaRia
             object oData;
             string[] sValueIndex;
 
-            Int32 uType;
             try
             {
                 if (m_RegKeyDictionary.TryGetValue(nKey, out m_hkey))
@@ -822,8 +812,7 @@ namespace GallaRia
                             {
                                 sValue = sValueIndex[nIndex];
                                 nNumValues = (UInt32)(sValueIndex.Length);
-                                uType = (int)m_hkey.GetValueKind(sValueIndex[nIndex]);
-                                nType = (UInt32)uType;
+                                nType = (UInt32)m_hkey.GetValueKind(sValueIndex[nIndex]);
                                 sData = oData.ToString();
                                 nIndex++;
                                 OposLogEvent("ReadEnumValue , nIndex = " + nIndex.ToString());
